@@ -1,0 +1,9 @@
+namespace Update
+{
+    public class FileVersion
+    {
+      public string path;
+      public string version;
+      public long size;
+    }
+}
