@@ -8,7 +8,7 @@ namespace Update
 {
     public class Version
     {
-      public static string host = "http://www.update-server.example";
+      public static string host = "https://www.update-server.example";
       public long totalsize ;
       public string version="";
       public string info="";
@@ -117,7 +117,6 @@ namespace Update
           try {
               fs = new FileStream(pathName.Replace("\"",""), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
               arrbytHashValue = oMD5Hasher.ComputeHash(fs);//计算指定Stream 对象的哈希值
-              fs.Close();
               //由以连字符分隔的十六进制对构成的String，其中每一对表示value 中对应的元素；例如“F-2C-4A”
               strHashData = System.BitConverter.ToString(arrbytHashValue);
               //替换-
@@ -126,6 +125,10 @@ namespace Update
           }catch (Exception ex)
           {
               Console.WriteLine(ex.Message);
+          }finally
+          {
+              if (fs != null) fs.Close();
+              oMD5Hasher.Dispose();
           }
           
           return strResult;
