@@ -31,15 +31,15 @@ namespace Update
           {
               HttpResult  re = hp.GetHtml(ht);
               JavaScriptSerializer serializer = new JavaScriptSerializer();
-              dynamic ts  = serializer.Deserialize<dynamic>(re.Html);
-              version = ts["version"].ToString();
-              info = ts["info"].ToString();
+              dynamic manifest  = serializer.Deserialize<dynamic>(re.Html);
+              version = manifest["version"].ToString();
+              info = manifest["info"].ToString();
               
-              var l = ts["delete"];
-              var d = ts["update"];
-              var sqlt =  ts["sql"];
-              convertUpdateList(d);
-              convertDeleteList(l);
+              var delete = manifest["delete"];
+              var update = manifest["update"];
+              var sqlt =  manifest["sql"];
+              convertUpdateList(update);
+              convertDeleteList(delete);
               convertSqlList(sqlt);
               getOldVersion("", new DirectoryInfo(Environment.CurrentDirectory));
               output = true;
